@@ -197,13 +197,11 @@ internal unsafe partial class Module1
         DDX_Text(pDX, 1070, (ATL.CStringW*)((byte*)p + 308));
         short* hour = ShortAt(p, HourOffset);
         DDX_Text(pDX, 1071, hour);
+        DDV_MinMaxShort(pDX, *hour, 0, 23);
         DDX_Control(pDX, 1074, (CWnd*)((byte*)p + HourSpinOffset));
         short* minute = ShortAt(p, MinuteOffset);
         DDX_Text(pDX, 1072, minute);
         DDX_Control(pDX, 1075, (CWnd*)((byte*)p + MinuteSpinOffset));
-        // The validation runs after both values have been exchanged, so a failure reports the
-        // out-of-range field while the other has already been read.
-        DDV_MinMaxShort(pDX, *hour, 0, 23);
         DDV_MinMaxShort(pDX, *minute, 0, 59);
         DDX_Check(pDX, 1076, IntAt(p, 552));
         DDX_Check(pDX, 1077, IntAt(p, 556));
