@@ -776,7 +776,7 @@ internal unsafe partial class Module1
     internal static void PortSettings_DoDataExchange(CPortSettings* p, CDataExchange* pDX)
     {
         DocDialog_DoDataExchange((CDocDialog*)p, pDX);
-        DDX_Control(pDX, 1023, (CWnd*)((byte*)p + 296));
+        DDX_Control(pDX, 1023, (CWnd*)((byte*)p + LedMemberOffset));
         DDX_Radio(pDX, 1003, IntAt(p, 496));
         DDX_Control(pDX, 1127, (CWnd*)((byte*)p + 900));
     }
@@ -791,7 +791,7 @@ internal unsafe partial class Module1
         DocDialog_OnInitDialog((CDocDialog*)p);
         // The lamp lives inside the dialog at 296 and draws on control 1023. Interval 0, no flash
         // and initially on gives a single redraw.
-        DynamicLED_SetLED((CDynamicLED*)((byte*)p + 296), Wnd_GetDlgItem((CWnd*)p, 1023), 2001u, 3001u, 0, 0, 1);
+        DynamicLED_SetLED((CDynamicLED*)((byte*)p + LedMemberOffset), Wnd_GetDlgItem((CWnd*)p, 1023), 2001u, 3001u, 0, 0, 1);
         PortSettings_UpdateStatus(p);
         Wnd_UpdateData((CWnd*)p, 0);
         return 1;
@@ -981,8 +981,8 @@ internal unsafe partial class Module1
 
     internal static void SensorInterfaceDoc_SetPortSettings(CSensorInterfaceDoc* p, int nPort, uint dwBaud)
     {
-        *IntAt(p, 9264) = nPort;
-        *IntAt(p, 9268) = (int)dwBaud;
+        *IntAt(p, PortNumberOffset) = nPort;
+        *IntAt(p, PortBaudOffset) = (int)dwBaud;
     }
 
     /// <summary>
@@ -1064,7 +1064,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void SensorInterfaceDoc_Disconnect(CSensorInterfaceDoc* p)
     {
-        if (1 == *ByteAt(p, 228))
+        if (1 == *ByteAt(p, ConnectedOffset))
         {
             SensorInterfaceDoc_Connect(p, false);
         }
