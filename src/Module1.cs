@@ -404,7 +404,7 @@ internal unsafe partial class Module1
     {
         CWnd* parent = *(CWnd**)((byte*)p + 184);
         uint templateId = (uint)*IntAt(p, 188);
-        return Dialog_Create((CDialog*)p, (ushort)templateId, parent);
+        return Dialog_Create((CDialog*)p, templateId, parent);
     }
 
     internal static int DiagDialog_OnInitDialog(CDiagDialog* p)
@@ -634,16 +634,7 @@ internal unsafe partial class Module1
 
     internal static int MainFrame_PreCreateWindow(CMainFrame* p, tagCREATESTRUCTW* cs)
     {
-        int result;
-        if (FrameWndEx_PreCreateWindow((CFrameWndEx*)p, cs) != 0)
-        {
-            result = 1;
-        }
-        else
-        {
-            result = 0;
-        }
-        return result;
+        return FrameWndEx_PreCreateWindow((CFrameWndEx*)p, cs) != 0 ? 1 : 0;
     }
 
     internal static int MainFrame_OnSetStatus(CMainFrame* p, uint wParam, int lParam)
